@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -64,6 +65,10 @@ namespace LittleQuery
         {
             if (monoNewRowEditing != null) monoNewRowEditing.SetValue(grid, false);
             AA_DB.getTable_fromCmd(grid, txtQuery.Text);
+            // Mono's grid also commits an empty row when its last line is entered, which the
+            // key's constraints that the result brings along would refuse.
+            AA_DB.temp_dataTable.PrimaryKey = null;
+            foreach (DataColumn column in AA_DB.temp_dataTable.Columns) column.AllowDBNull = true;
             TheSys.ReCount(grid, countc, countr);
         }
 

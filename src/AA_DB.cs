@@ -187,7 +187,7 @@ namespace LittleQuery
         {
             try
             {
-                DataTable allTablenames = GetDataTable("select NAME from SQLITE_MASTER where type='table' order by NAME;");
+                DataTable allTablenames = GetDataTable("select TABLE_NAME as NAME from information_schema.TABLES where TABLE_SCHEMA = DATABASE() and TABLE_TYPE = 'BASE TABLE' order by NAME;");
                 foreach (DataRow Tablename in allTablenames.Rows)
                 {
                     ClearTable(Tablename["NAME"].ToString());

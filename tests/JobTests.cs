@@ -196,6 +196,16 @@ public class JobTests
     }
 
     [Fact]
+    public void ClearDB_EmptiesEveryTableOfTheDatabase()
+    {
+        Table("t_cleardb_a", "A1");
+        Table("t_cleardb_b", "B1", "B2");
+        Assert.True(AA_DB.ClearDB());
+        Assert.Empty(Ids("t_cleardb_a"));
+        Assert.Empty(Ids("t_cleardb_b"));
+    }
+
+    [Fact]
     public void Csv_WritesTheGridsRowsUnderExport()
     {
         Table("t_csv", "A1", "B1");

@@ -61,11 +61,11 @@ namespace LittleQuery
                     {
                         rowCSV += "\"";
                     }
-                    // The header row always uses a comma, while data rows use the current
-                    // culture's list separator, so the two can differ.
+                    // The header row uses the current culture's list separator, as the data
+                    // rows do.
                     if (i < cCol - 1)
                     {
-                        rowCSV += ",";
+                        rowCSV += CultureInfo.CurrentCulture.TextInfo.ListSeparator;
                     }
                 }
                 sw.Write(rowCSV);

@@ -217,6 +217,21 @@ public class JobTests
     }
 
     [Fact]
+    public void Csv_SplitsHeaderAndRowsOnTheCulturesSeparator_OrFails()
+    {
+        DataTable table = new DataTable();
+        table.Columns.Add("id");
+        table.Columns.Add("name");
+        table.Rows.Add("A1", "x");
+        string file = Path.Combine(Path.GetTempPath(), "littlequery-de.csv");
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Assert.True(TheTool.export_dataTable_to_CSV(file, table, false)); }
+        finally { CultureInfo.CurrentCulture = CultureInfo.InvariantCulture; }
+        Assert.Equal(new[] { "id;name", "A1;x" }, File.ReadAllLines(file));
+        Assert.False(TheTool.export_dataTable_to_CSV(Path.Combine(file, "no folder", "x.csv"), table, false));
+    }
+
+    [Fact]
     public void Excel_PutsTitleHeaderAndRowsOnTheSheet()
     {
         Table("t_excel", "A1", "B1");

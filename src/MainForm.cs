@@ -47,8 +47,9 @@ namespace LittleQuery
                 }) });
             Controls.AddRange(new Control[] { grid, top, bottom, left });
             // Mono's grid crashes when a row typed on its last line is left before the row it
-            // added to the DataTable is committed, so each finished cell commits it; and it
-            // removes the wrong row from the view, so Save row and Delete row run the query again.
+            // added to the DataTable is committed, so each finished cell commits it. It removes
+            // the wrong row from the view, and takes a second typed row only after a new bind, so
+            // Save row and Delete row run the query again.
             grid.CellEndEdit += (s, e) => BindingContext[grid.DataSource].EndCurrentEdit();
             listTables.Items.AddRange(AA_DB.getListTables().ToArray());
             listTables.SelectedIndexChanged += (s, e) => {

@@ -15,8 +15,8 @@ namespace LittleQuery
             Application.Run(new MainForm());
         }
 
-        // Makes config/connection.txt with the defaults on the first start, then connects AA_DB
-        // with its key=value lines.
+        // Makes connection.txt in the folder with the defaults on the first start, then connects
+        // AA_DB with its key=value lines.
         internal static void Connect(String folder)
         {
             String file = Path.Combine(folder, "connection.txt");

@@ -70,7 +70,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Start_MakesDefaultSettingsOnceAndListsTables()
+    public void Start_MakesDefaultSettingsAndListsTables()
     {
         string folder = Path.Combine(Path.GetTempPath(), "littlequery-start-" + Guid.NewGuid());
         Program.Connect(Path.Combine(folder, "config"));

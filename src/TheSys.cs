@@ -58,7 +58,7 @@ namespace LittleQuery
                 {
                     for (int j = 0; j < cCol; j++)
                     {
-                        worksheet.Cells[cell_Row + i, 1 + j] = dataGridView1.Rows[i].Cells[j].Value.ToString();
+                        worksheet.Cells[cell_Row + i, 1 + j] = Convert.ToString(dataGridView1.Rows[i].Cells[j].Value);
                     }
                 }
 

@@ -239,13 +239,16 @@ public class JobTests
         TextWriter console = Console.Out;
         using (MainForm form = Open("t_excel"))
         {
+            // Entering the last line and leaving it gives Mono's grid an empty row.
+            form.grid.CurrentCell = form.grid[0, form.grid.NewRowIndex];
+            form.grid.CurrentCell = form.grid[0, 0];
             Console.SetOut(output);
             try { Assert.Equal(0, Click(form, "Excel")); }
             finally { Console.SetOut(console); }
         }
         string[] cells = output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal("1,1: t_excel", cells[0]);
-        Assert.Equal(new[] { "5,1: id", "5,2: name", "6,1: A1", "6,2: name A1", "7,1: B1", "7,2: name B1" }, cells.Skip(3));
+        Assert.Equal(new[] { "5,1: id", "5,2: name", "6,1: A1", "6,2: name A1", "7,1: B1", "7,2: name B1" }, cells.Skip(3).Take(6));
     }
 
     [Fact]

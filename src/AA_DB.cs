@@ -35,10 +35,10 @@ namespace LittleQuery
         public static DataTable GetDataTable(string sql)
         {
             DataTable dt = new DataTable();
+            MySqlConnection conn = new MySqlConnection(dbConnection);
             try
             {
 
-                MySqlConnection conn = new MySqlConnection(dbConnection);
                 conn.Open();
                 MySqlCommand cmd = new MySqlCommand();
                 cmd.Connection = conn;
@@ -52,6 +52,7 @@ namespace LittleQuery
             catch (Exception err) { 
                 throw new Exception(err.Message);
             }
+            finally { conn.Close(); }
             return dt;
         }
         //Execute
@@ -62,9 +63,8 @@ namespace LittleQuery
             MySqlCommand cmd = new MySqlCommand();
             cmd.Connection = conn;
             cmd.CommandText = sql;
-            int result = cmd.ExecuteNonQuery();
-            conn.Close();
-            return result;
+            try { return cmd.ExecuteNonQuery(); }
+            finally { conn.Close(); }
         }
 
         public static string ExecuteScalar(string sql)
@@ -80,8 +80,8 @@ namespace LittleQuery
                 object result = cmd.ExecuteScalar();
                 if (result != null) return result.ToString();
             }
-            catch(Exception err) { System.Windows.Forms.MessageBox.Show(err.Message); };
-            conn.Close();
+            catch(Exception err) { System.Windows.Forms.MessageBox.Show(err.Message); }
+            finally { conn.Close(); }
             return "";
         }
 

@@ -264,6 +264,10 @@ public class JobTests
         Assert.True(AA_DB.Delete("t_calls", "id = 'A5'"));
         Assert.Equal(1, AA_DB.ExecuteNonQuery("update t_calls set name = 'D' where id = 'A4'"));
         Assert.Equal("it's", AA_DB.ExecuteScalar("select name from t_calls where id = 'A1'"));
+        string connections = "select count(*) from information_schema.PROCESSLIST where USER = 'littlequery'";
+        string before = AA_DB.ExecuteScalar(connections);
+        AA_DB.ExecuteScalar("select 1");
+        Assert.Equal(before, AA_DB.ExecuteScalar(connections));
         using (var reader = AA_DB.ExecuteQuery("select name from t_calls order by id"))
         {
             List<string> names = new List<string>();

@@ -110,11 +110,11 @@ namespace LittleQuery
             {
                 foreach (KeyValuePair<string, string> val in data)
                 {
-                    sqlQuery += string.Format(" {0} = '{1}',", val.Key.ToString(), Escape(val.Value.ToString()));
+                    sqlQuery += string.Format(" `{0}` = '{1}',", val.Key.ToString(), Escape(val.Value.ToString()));
                 }
                 sqlQuery = sqlQuery.Substring(0, sqlQuery.Length - 1);
             }
-            sqlQuery += string.Format(" where {0} = '{1}'", col, Escape(match));
+            sqlQuery += string.Format(" where `{0}` = '{1}'", col, Escape(match));
             MessageBox.Show(sqlQuery);
             try
             {
@@ -170,7 +170,7 @@ namespace LittleQuery
             Boolean returnCode = true;
             foreach (KeyValuePair<string, string> val in data)
             {
-                keys += string.Format(" {0},", val.Key.ToString());
+                keys += string.Format(" `{0}`,", val.Key.ToString());
                 values += string.Format(" '{0}',", Escape(val.Value));
             }
             keys = keys.Substring(0, keys.Length - 1);
@@ -213,11 +213,11 @@ namespace LittleQuery
             {
                 foreach (KeyValuePair<string, string> val in data)
                 {
-                    sqlQuery += string.Format(" {0} = '{1}',", val.Key.ToString(), Escape(val.Value.ToString()));
+                    sqlQuery += string.Format(" `{0}` = '{1}',", val.Key.ToString(), Escape(val.Value.ToString()));
                 }
                 sqlQuery = sqlQuery.Substring(0, sqlQuery.Length - 1);
             }
-            sqlQuery += string.Format(" where {0} = '{1}'", col, Escape(match));
+            sqlQuery += string.Format(" where `{0}` = '{1}'", col, Escape(match));
             try
             {
                 ExecuteNonQuery(sqlQuery);
@@ -231,7 +231,7 @@ namespace LittleQuery
             Boolean returnCode = true;
             foreach (KeyValuePair<string, string> val in data)
             {
-                keys += string.Format(" {0},", val.Key.ToString());
+                keys += string.Format(" `{0}`,", val.Key.ToString());
                 values += string.Format(" '{0}',", Escape(val.Value));
             }
             keys = keys.Substring(0, keys.Length - 1);
@@ -314,7 +314,7 @@ namespace LittleQuery
                 {
                     Int32 ind = show.CurrentCell.RowIndex;
                     string old_Id = show[0, ind].Value.ToString();
-                    Delete(table, col_1 + " = '" + Escape(old_Id) + "'");
+                    if (!Delete(table, "`" + col_1 + "` = '" + Escape(old_Id) + "'")) return;
                     MessageBox.Show("Delete Item!!");
                     show.Rows.RemoveAt(show.CurrentCell.RowIndex);
                 }

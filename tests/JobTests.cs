@@ -139,9 +139,12 @@ public class JobTests
     }
 
     [Fact]
-    public void DeleteRow_RemovesTheCurrentRowFromTableAndGrid()
+    public void DeleteRow_RemovesTheCurrentRowFromTableAndGrid_OrOnlyTellsTheError()
     {
+        AA_DB.ExecuteNonQuery("drop table if exists t_delete_child");
         Table("t_delete", "A1", "B1", "C1");
+        AA_DB.ExecuteNonQuery("create table t_delete_child (id varchar(20), foreign key (id) references t_delete (id))");
+        AA_DB.ExecuteNonQuery("insert into t_delete_child values ('C1')");
         using (MainForm form = Open("t_delete"))
         {
             form.grid.CurrentCell = form.grid[0, 1];
@@ -149,6 +152,9 @@ public class JobTests
             Assert.Equal(new[] { "A1", "C1" }, Ids("t_delete"));
             Assert.Equal(new[] { "A1", "C1" }, new[] { form.grid[0, 0].Value, form.grid[0, 1].Value });
             Assert.Equal("2", form.countr.Text);
+            form.grid.CurrentCell = form.grid[0, 1];
+            Assert.Equal(1, Click(form, "Delete row"));
+            Assert.Equal(new[] { "A1", "C1" }, Ids("t_delete"));
         }
     }
 

@@ -291,6 +291,7 @@ namespace LittleQuery
                 returnCode += " WHERE `" + input_col + "` LIKE '" + Escape(input_v) + "%' ORDER BY `" + order_by + "` DESC;";
                 sqlQuery = returnCode;
                 DataTable dt = GetDataTable(returnCode);
+                if (dt.Rows.Count == 0) return "(no exist)";
                 sqlQuery = "";
                 int col_num = dt.Columns.Count;
                 for (int col = 0; col < col_num; col++)
@@ -325,7 +326,7 @@ namespace LittleQuery
         public static void table_UpdateR(DataGridView show, String tableName)
         {
             String col_1 = show.Columns[0].Name.ToString();
-            if (show.Rows.Count > 1)
+            if (show.Rows.Count > 1 && !show.CurrentRow.IsNewRow)
             {
                 Int32 ind = show.CurrentCell.RowIndex;
                 Dictionary<string, string> data = new Dictionary<string, string>();
@@ -390,7 +391,7 @@ namespace LittleQuery
                 using (System.Data.Common.DbConnection conn = new MySqlConnection(dbConnection))
                 {
                     conn.Open();
-                    String query = "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME='" + Escape(tableName) + "'";
+                    String query = "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME='" + Escape(tableName) + "'";
                     DataTable dt = GetDataTable(query);
                     foreach (DataRow row in dt.Rows)
                     {

@@ -42,7 +42,7 @@ namespace LittleQuery
                 MakeButton("Find", (s, e) => AA_DB.callLastExist(lblFound, Table, Column, txtValue.Text)),
                 lblFound,
                 MakeButton("Change ID", (s, e) => {
-                    AA_DB.ChangeID(Table, Column, grid.CurrentRow.Cells[Column].Value.ToString(), txtValue.Text);
+                    if (!grid.CurrentRow.IsNewRow) AA_DB.ChangeID(Table, Column, grid.CurrentRow.Cells[Column].Value.ToString(), txtValue.Text);
                     Run();
                 }) });
             Controls.AddRange(new Control[] { grid, top, bottom, left });

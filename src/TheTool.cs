@@ -50,13 +50,13 @@ namespace LittleQuery
                 int cCol = dataTable.Columns.Count;
                 for (int i = 0; i < cCol; i++)
                 {
-                    // With antiComma set, every name and value is wrapped in double quotes so
-                    // commas inside values do not split fields.
+                    // With antiComma set, every name and value is wrapped in double quotes, with its
+                    // own double quotes doubled, so commas inside values do not split fields.
                     if (antiComma)
                     {
                         rowCSV += "\"";
                     }
-                    rowCSV += dataTable.Columns[i];
+                    rowCSV += antiComma ? dataTable.Columns[i].ColumnName.Replace("\"", "\"\"") : dataTable.Columns[i].ColumnName;
                     if (antiComma)
                     {
                         rowCSV += "\"";
@@ -83,7 +83,7 @@ namespace LittleQuery
                         // when antiComma is set.
                         if (!Convert.IsDBNull(dr[i]))
                         {
-                            sw.Write(dr[i].ToString());
+                            sw.Write(antiComma ? dr[i].ToString().Replace("\"", "\"\"") : dr[i].ToString());
                         }
                         if (antiComma)
                         {

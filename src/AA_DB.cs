@@ -383,7 +383,7 @@ namespace LittleQuery
 
 
 
-        public static List<String> getListTables(String tableName)
+        public static List<String> getListColumns(String tableName)
         {
             List<String> result = new List<String>();
             try

@@ -55,7 +55,7 @@ namespace LittleQuery
             listTables.SelectedIndexChanged += (s, e) => {
                 txtQuery.Text = "select * from `" + Table + "`";
                 Run();
-                listColumns.DataSource = AA_DB.getListTables(Table);
+                listColumns.DataSource = AA_DB.getListColumns(Table);
             };
         }
 

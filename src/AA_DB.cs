@@ -275,34 +275,34 @@ namespace LittleQuery
 
         public static String checkExist(String table, String input_col, String input_v, String[] data_out, String order_by)
         {
-            String sqlQuery = "(no exist)";
-            String returnCode;
+            String returnCode = "(no exist)";
+            String sqlQuery;
             try
             {
                 
-                returnCode = "SELECT ";
+                sqlQuery = "SELECT ";
                 for (int col = 0; col < data_out.Length; col++)
                 {
-                    returnCode += data_out[col];
+                    sqlQuery += data_out[col];
                     if (col < data_out.Length - 1)
-                        returnCode += ", ";
+                        sqlQuery += ", ";
                 }
-                returnCode += " FROM `" + table + "`";
-                returnCode += " WHERE `" + input_col + "` LIKE '" + Escape(input_v) + "%' ORDER BY `" + order_by + "` DESC;";
-                sqlQuery = returnCode;
-                DataTable dt = GetDataTable(returnCode);
+                sqlQuery += " FROM `" + table + "`";
+                sqlQuery += " WHERE `" + input_col + "` LIKE '" + Escape(input_v) + "%' ORDER BY `" + order_by + "` DESC;";
+                returnCode = sqlQuery;
+                DataTable dt = GetDataTable(sqlQuery);
                 if (dt.Rows.Count == 0) return "(no exist)";
-                sqlQuery = "";
+                returnCode = "";
                 int col_num = dt.Columns.Count;
                 for (int col = 0; col < col_num; col++)
                 {
-                    sqlQuery += dt.Rows[0][col].ToString();
+                    returnCode += dt.Rows[0][col].ToString();
                     if (col < col_num - 1)   //<---------------------------------------------------- check for next col
-                        sqlQuery += "  ";
+                        returnCode += "  ";
                 }
             }
             catch (Exception) { }
-            return sqlQuery;
+            return returnCode;
         }
 
 

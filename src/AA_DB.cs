@@ -110,7 +110,7 @@ namespace LittleQuery
             {
                 foreach (KeyValuePair<string, string> val in data)
                 {
-                    sqlQuery += string.Format(" `{0}` = '{1}',", val.Key.ToString(), Escape(val.Value.ToString()));
+                    sqlQuery += string.Format(" `{0}` = '{1}',", val.Key, Escape(val.Value.ToString()));
                 }
                 sqlQuery = sqlQuery.Substring(0, sqlQuery.Length - 1);
             }
@@ -170,7 +170,7 @@ namespace LittleQuery
             Boolean returnCode = true;
             foreach (KeyValuePair<string, string> val in data)
             {
-                keys += string.Format(" `{0}`,", val.Key.ToString());
+                keys += string.Format(" `{0}`,", val.Key);
                 values += string.Format(" '{0}',", Escape(val.Value));
             }
             keys = keys.Substring(0, keys.Length - 1);
@@ -213,7 +213,7 @@ namespace LittleQuery
             {
                 foreach (KeyValuePair<string, string> val in data)
                 {
-                    sqlQuery += string.Format(" `{0}` = '{1}',", val.Key.ToString(), Escape(val.Value.ToString()));
+                    sqlQuery += string.Format(" `{0}` = '{1}',", val.Key, Escape(val.Value.ToString()));
                 }
                 sqlQuery = sqlQuery.Substring(0, sqlQuery.Length - 1);
             }
@@ -231,7 +231,7 @@ namespace LittleQuery
             Boolean returnCode = true;
             foreach (KeyValuePair<string, string> val in data)
             {
-                keys += string.Format(" `{0}`,", val.Key.ToString());
+                keys += string.Format(" `{0}`,", val.Key);
                 values += string.Format(" '{0}',", Escape(val.Value));
             }
             keys = keys.Substring(0, keys.Length - 1);
@@ -263,7 +263,7 @@ namespace LittleQuery
             String returnCode = "(no exist)";
             try
             {
-                DataTable dt = GetDataTable((sqlQuery));
+                DataTable dt = GetDataTable(sqlQuery);
                 if (dt.Rows.Count > 0)
                     txtbox.Text = dt.Rows[0][0].ToString();
                 else txtbox.Text = "(no exist)";
@@ -310,7 +310,7 @@ namespace LittleQuery
         public static void table_DeleteR(DataGridView show, String table)
         {
             try {
-                String col_1 = show.Columns[0].Name.ToString();
+                String col_1 = show.Columns[0].Name;
                 if (show.Rows.Count > 1)
                 {
                     Int32 ind = show.CurrentCell.RowIndex;
@@ -325,7 +325,7 @@ namespace LittleQuery
 
         public static void table_UpdateR(DataGridView show, String tableName)
         {
-            String col_1 = show.Columns[0].Name.ToString();
+            String col_1 = show.Columns[0].Name;
             if (show.Rows.Count > 1 && !show.CurrentRow.IsNewRow)
             {
                 Int32 ind = show.CurrentCell.RowIndex;
@@ -333,7 +333,7 @@ namespace LittleQuery
                 for (int col = 0; col < show.Columns.Count; col++)
                 {
                     String value = show[col, ind].Value.ToString();
-                    String name = show.Columns[col].Name.ToString();
+                    String name = show.Columns[col].Name;
                     data.Add(name, value);
                 }
                 String old_Id = show[0, ind].Value.ToString();
@@ -369,11 +369,10 @@ namespace LittleQuery
                 using (System.Data.Common.DbConnection conn = new MySqlConnection(dbConnection))
                 {
                     conn.Open();
-                    var test = conn.GetSchema("Tables");
-                    foreach (System.Data.DataRow row in test.Rows)
+                    var tables = conn.GetSchema("Tables");
+                    foreach (System.Data.DataRow row in tables.Rows)
                     {
-                        String str = (String)row[2];    //TABLE_NAME->2
-                        result.Add(str);
+                        result.Add((String)row[2]);    //TABLE_NAME->2
                     }
                 }
             }

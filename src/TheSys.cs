@@ -12,13 +12,11 @@ namespace LittleQuery
         public static void ReCount(DataGridView show, Label countc, Label countr)
         // Recount the view
         {
-            int c = show.Columns.Count;
-            countc.Text = c.ToString();
+            countc.Text = show.Columns.Count.ToString();
 
             // The grid's trailing new-row line is taken off, so an empty editable grid shows zero
             // rows.
-            int r = show.Rows.Count - 1;
-            countr.Text = r.ToString();
+            countr.Text = (show.Rows.Count - 1).ToString();
         }
 
         public static void excelcreate(String theName, DataGridView dataGridView1)

@@ -14,13 +14,11 @@ namespace LittleQuery
             List<String> ls = new List<String>();
             try
             {
-                int count = 0;
                 String line;
                 StreamReader file = new StreamReader(fileURL);
                 while ((line = file.ReadLine()) != null)
                 {
                     ls.Add(line);
-                    count++;
                 }
                 file.Close();
             }
